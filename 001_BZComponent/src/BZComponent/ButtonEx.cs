@@ -1,0 +1,140 @@
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace BZComponent
+{
+    public class ButtonEx : Button
+    {
+        private Image ___image = null;
+        private Panel barrier = new Panel();
+        private System.ComponentModel.IContainer components;
+        private bool ___enabled = true;
+
+        public ButtonEx()
+        {
+            this.ForeColor = Theme.TextFont;
+        }
+
+        public new Image Image
+        {
+            // While disabled, the getter returns the untinted original kept in ___image, not the
+            // tinted bitmap on screen.
+            get => ___enabled ? base.Image : ___image == null ? base.Image : ___image;
+            set
+            {
+                if (___enabled)
+                {
+                    base.Image = value;
+                }
+                else
+                {
+                    // The untinted image is kept here so it can be restored on enable. The shown
+                    // copy keeps each pixel's alpha and takes the RGB of Theme.ForeColor. An
+                    // alpha-128 pixel becomes a half-opaque pixel of that color, so the shape
+                    // stays visible.
+                    ___image = value;
+                    Bitmap bitmap = new Bitmap(value);
+                    BitmapAccessor fastBitmap = new BitmapAccessor(bitmap);
+                    for (int y = 0; y < fastBitmap.Height; y++)
+                    {
+                        for (int x = 0; x < fastBitmap.Width; x++)
+                        {
+                            Color source = fastBitmap.GetPixel(x, y);
+                            fastBitmap.SetPixel(x, y, Color.FromArgb(source.A, Theme.ForeColor.R, Theme.ForeColor.G, Theme.ForeColor.B));
+                        }
+                    }
+                    fastBitmap.Dispose();
+                    base.Image = bitmap;
+                }
+            }
+        }
+
+        public new bool Enabled
+        {
+            get => ___enabled;
+            set
+            {
+                ___enabled = value;
+                if (value)
+                {
+					if (___image != null)
+					{
+						base.Image = ___image;
+					}
+					this.TabStop = true;
+					this.ForeColor = Theme.TextFont;
+                }
+                else
+                {
+					if (___image != null)
+					{
+						___image = (Image)base.Image.Clone();
+						Bitmap bitmap = new Bitmap(this.Image);
+						BitmapAccessor fastBitmap = new BitmapAccessor(bitmap);
+						for (int y = 0; y < fastBitmap.Height; y++)
+						{
+							for (int x = 0; x < fastBitmap.Width; x++)
+							{
+								Color source = fastBitmap.GetPixel(x, y);
+								fastBitmap.SetPixel(x, y, Color.FromArgb(source.A, Theme.ForeColor.R, Theme.ForeColor.G, Theme.ForeColor.B));
+							}
+						}
+						fastBitmap.Dispose();
+						base.Image = bitmap;
+					}
+					this.TabStop = false;
+					this.ForeColor = Theme.ForeColor;
+					// The base control ends up enabled, so clicks are held off by the barrier
+					// panel and not by the base Enabled state.
+					base.Enabled = false;
+					base.Enabled = true;
+                }
+            }
+        }
+
+        protected override void OnPaint(PaintEventArgs pe)
+        {
+            base.OnPaint(pe);
+        }
+
+        /// <summary>
+        /// Runs on each WM_PAINT outside design mode. It reapplies the flat theme styling. It also
+        /// shows the transparent panel docked over the whole button face, but only while the button
+        /// is disabled.
+        /// </summary>
+        protected override void WndProc(ref Message m)
+        {
+            if (m.Msg == 15)//WM_PAINT
+            {
+                if (!this.DesignMode)
+                {
+					this.FlatStyle = FlatStyle.Flat;
+
+					this.BackColor = Theme.NormalColor;
+
+					barrier.BackColor = Color.Transparent;
+					barrier.Parent = this;
+					barrier.Dock = DockStyle.Fill;
+					barrier.Visible = !___enabled;
+                }
+            }
+            base.WndProc(ref m);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+
+        private void InitializeComponent()
+        {
+            this.components = new System.ComponentModel.Container();
+        }
+    }
+}
