@@ -22,6 +22,7 @@ namespace NxInterface
         internal static Object lockObject = new Object();
         internal static bool ExitFlag = false;
         internal static string LineNotifyToken = "";
+        internal static string LineNotifyUrl = "https://notify-api.line.me/api/notify";
 
         /// <summary>
         /// All reads and writes of the shared frame go through lockObject. The getter hands out the
@@ -118,7 +119,7 @@ namespace NxInterface
                         var imgSc = new StreamContent(imgMs);
                         data.Add(imgSc, "imageFile", "*");
                     }
-                    await client.PostAsync("https://notify-api.line.me/api/notify", data);
+                    await client.PostAsync(LineNotifyUrl, data);
                 }
             }
         }
@@ -401,8 +402,10 @@ namespace NxInterface
 
         public static void Hold(HAT hat, double wait = 0.1)
         {
-            NxControllerInterface.Hat = (uint)hat;
-            NxControllerInterface.KeyDataUpdate();
+            // Hat holds 0 to 7 for a direction and 8 for centred; SendButton maps the HAT flag to
+            // it and presses no button, so HAT.CENTER centres.
+            NxControllerInterface.Hat = 8;
+            NxControllerInterface.SendButton((uint)hat & 0xF0000);
             if (wait != 0)//待ち時間が0ならここでストップ
             {
                 Wait(wait);
@@ -537,11 +540,11 @@ namespace NxInterface
         }
 
         /// <summary>
-        /// Always writes CENTER, whatever hat is passed, so any held direction is released.
+        /// Always centres, whatever hat is passed, so any held direction is released.
         /// </summary>
         public static void HoldEnd(HAT hat)
         {
-            NxControllerInterface.Hat = (uint)HAT.CENTER;
+            NxControllerInterface.Hat = 8;
 
             NxControllerInterface.KeyDataUpdate();
         }

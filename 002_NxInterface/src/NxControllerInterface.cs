@@ -69,9 +69,7 @@ namespace NxInterface
             // button bits. Direction is kept only in Hat, where 0–7 is a direction and 8 is
             // centred.
             ButtonFlag |= (key & 0xF0FFFF);
-            // Hat is reset on every call, so sending a key that has no direction nibble also
-            // centres a held direction.
-            Hat = 8;
+            // A key that has no direction nibble leaves Hat alone, so a held direction stays held.
             if ((key & 0xF0000) == 0x20000) Hat = 0;
             if ((key & 0xF0000) == 0x60000) Hat = 1;
             if ((key & 0xF0000) == 0x40000) Hat = 2;

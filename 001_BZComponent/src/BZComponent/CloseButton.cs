@@ -30,7 +30,7 @@ namespace BZComponent
             Color c = Theme.TextFont;
 
 
-            if (Theme.Design == Theme.DesignType.DARK)
+            if (Theme.Design == Style.Dark)
             {
                 c = Theme.TextFont;
                 if (this.BackColor == Theme.NormalColor) c = Theme.HighlightColor;

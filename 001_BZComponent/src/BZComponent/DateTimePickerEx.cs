@@ -115,7 +115,7 @@ namespace BZComponent
 					{
 						// Drawing into a buffer and rendering once keeps the overpainting from
 						// flickering.
-						using (BufferedGraphics buffer = BufferedGraphicsManager.Current.Allocate(dc, clip))
+						using (BufferedGraphics buffer = BufferedGraphicsManager.Current.Allocate(Graphics.FromHdc(dc), clip))
 						using (Graphics g = buffer.Graphics)
 						{
 							DrawClientArea(g, clip);

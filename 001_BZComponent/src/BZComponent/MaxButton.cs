@@ -35,7 +35,7 @@ namespace BZComponent
             // Width/2+4.
             int size_x = 5;
             Color c = Theme.TextFont;
-            if (Theme.Design == Theme.DesignType.DARK)
+            if (Theme.Design == Style.Dark)
             {
                 c = Theme.TextFont;
                 // Colour is picked by comparing BackColor, so these checks must use the same Theme

@@ -40,7 +40,7 @@ namespace BZComponent
             // Only its Width and Height are read, to place the line; the glyph is drawn on temp.
             Bitmap target = new Bitmap(this.Width, this.Height);
             Color c = Theme.TextFont;
-            if (Theme.Design == Theme.DesignType.DARK)
+            if (Theme.Design == Style.Dark)
             {
                 c = Theme.TextFont;
                 // Same colour rule as the other title-bar buttons: hover gives the highlight

@@ -1,8 +1,27 @@
+using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
+using BZComponent;
 
 namespace CustomScrollBar
 {
+    /// <summary>
+    /// Colours the scroll bars paint with, taken from the current palette by ColorSet.
+    /// </summary>
+    internal static class ScrollBarExRenderer
+    {
+        internal static Color BackColor = Theme.NormalColor;
+        internal static Color ThumbColor = Theme.LightColor;
+        internal static Color ArrowColor = Theme.ForeColor;
+
+        internal static void ColorSet()
+        {
+            BackColor = Theme.NormalColor;
+            ThumbColor = Theme.LightColor;
+            ArrowColor = Theme.ForeColor;
+        }
+    }
+
     public enum ScrollBarOrientation
     {
         Horizontal,
