@@ -67,7 +67,7 @@ namespace BZComponent
                 }
                 else
                 {
-					if (___image != null)
+					if (base.Image != null)
 					{
 						___image = (Image)base.Image.Clone();
 						Bitmap bitmap = new Bitmap(this.Image);

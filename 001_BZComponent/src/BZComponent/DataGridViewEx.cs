@@ -96,7 +96,7 @@ namespace BZComponent
 				if (expandlist[this.CurrentCell.RowIndex] == 0 && this.IsAccordionRow(this.CurrentCell.RowIndex+1))
 				{
 					expandlist[this.CurrentCell.RowIndex] = this.CurrentCell.RowIndex + 1;
-					for(Int32 i = this.CurrentCell.RowIndex + 1; indexlist[i] == true; i++)
+					for(Int32 i = this.CurrentCell.RowIndex + 1; i < indexlist.Count && indexlist[i] == true; i++)
 					{
 						expandlist[i] = this.CurrentCell.RowIndex + 1;
 						this.Rows[i].Visible = true;
@@ -117,7 +117,7 @@ namespace BZComponent
 					// The current cell moves to the parent before the detail rows are hidden, so
 					// it does not stay on a row that becomes invisible.
 					this.CurrentCell = this[this.CurrentCell.ColumnIndex, i];
-					for (Int32 j = i + 1; indexlist[j] == true; j++)
+					for (Int32 j = i + 1; j < indexlist.Count && indexlist[j] == true; j++)
 					{
 						expandlist[j] = 0;
 						this.Rows[j].Visible = false;
@@ -253,7 +253,7 @@ namespace BZComponent
 				for (; i > 0 && indexlist[i] == true; i--) { ; }
 				this.CurrentCell = this[this.CurrentCell.ColumnIndex, i];
 				expandlist[i] = 0;
-				for (Int32 j = i + 1; indexlist[j] == true; j++)
+				for (Int32 j = i + 1; j < indexlist.Count && indexlist[j] == true; j++)
 				{
 					expandlist[j] = 0;
 					this.Rows[j].Visible = false;
@@ -262,7 +262,7 @@ namespace BZComponent
 			else if (expandlist[this.CurrentCell.RowIndex] == 0 && this.IsAccordionRow(this.CurrentCell.RowIndex + 1))
 			{
 				expandlist[this.CurrentCell.RowIndex] = this.CurrentCell.RowIndex + 1;
-				for (Int32 i = this.CurrentCell.RowIndex + 1; indexlist[i] == true; i++)
+				for (Int32 i = this.CurrentCell.RowIndex + 1; i < indexlist.Count && indexlist[i] == true; i++)
 				{
 					expandlist[i] = this.CurrentCell.RowIndex + 1;
 					this.Rows[i].Visible = true;
