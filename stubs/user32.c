@@ -9,7 +9,7 @@
  * - ShowWindow/SetForegroundWindow: map and raise the window.
  * - SetWindowsHookEx/CallNextHookEx/UnhookWindowsHookEx: keep the low-level keyboard hook's
  *   procedure; user32stub_feed_key() hands it a key event as the Win32 hook record, and a run
- *   can feed it lines "down VK" / "up VK" through the file or FIFO named by USER32_STUB_KEYS.
+ *   can feed it lines "down VK" / "up VK" through the file or FIFO named by USER32_STUB_KEYS, 30 ms apart.
  */
 #include <X11/Xlib.h>
 #include <dlfcn.h>
@@ -19,6 +19,7 @@
 #include <stdlib.h>
 #include <string.h>
 #include <time.h>
+#include <unistd.h>
 
 typedef struct { int left, top, right, bottom; } RECT;
 typedef struct { void *hdc; int fErase; RECT rcPaint; int fRestore, fIncUpdate; int reserved[8]; } PAINTSTRUCT;
@@ -161,8 +162,10 @@ static void *feed_from_file(void *path)
 		FILE *f = fopen(path, "r");
 		if (!f)
 			return NULL;
-		while (fscanf(f, "%15s %d", word, &vk) == 2)
+		while (fscanf(f, "%15s %d", word, &vk) == 2) {
 			user32stub_feed_key(strcmp(word, "up") ? 0x100 : 0x101, vk);
+			usleep(30000); /* typing pace: one key event a packet */
+		}
 		fclose(f);
 	}
 }

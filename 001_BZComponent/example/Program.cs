@@ -38,7 +38,7 @@ namespace BZComponentExample
             ButtonEx under = new ButtonEx { Bounds = new Rectangle(346, 120, 180, 60), Text = "clicks: 0" };
             under.Click += (sender, e) => under.Text = "clicks: " + ++clicks;
             GhostLabel ghostLabel = new GhostLabel { Bounds = new Rectangle(350, 124, 80, 16), Text = "GhostLabel", ForeColor = BZStyle.HighlightColor, BackColor = Color.Transparent };
-            GhostPanel ghostPanel = new GhostPanel { Bounds = new Rectangle(440, 150, 80, 24), BackColor = Color.FromArgb(80, BZStyle.HighlightColor) };
+            GhostPanel ghostPanel = new GhostPanel { Bounds = new Rectangle(350, 150, 60, 24), BackColor = Color.FromArgb(80, BZStyle.HighlightColor) };
 
             ButtonEx themeButton = new ButtonEx { Bounds = new Rectangle(8, 220, 150, 28), Text = "Light / Dark" };
             themeButton.Click += (sender, e) =>
