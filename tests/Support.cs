@@ -32,7 +32,9 @@ namespace Tests
             string dir = Path.Combine(Path.GetTempPath(), "nxlink" + Process.GetCurrentProcess().Id);
             Directory.CreateDirectory(dir);
             Process socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={dir}/A pty,raw,echo=0,link={dir}/B") { UseShellExecute = false });
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => socat.Kill();
+            EventHandler stop = (s, e) => socat.Kill();
+            AppDomain.CurrentDomain.ProcessExit += stop;
+            AppDomain.CurrentDomain.DomainUnload += stop;
             for (int i = 0; i < 100 && !File.Exists(dir + "/B"); i++) Thread.Sleep(50);
             FileStream far = new FileStream(dir + "/B", FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1);
             new Thread(() =>
