@@ -31,7 +31,7 @@ namespace NxInterface
         internal readonly CloseButton closeButton = new CloseButton();
         internal readonly MaxButton maxButton = new MaxButton();
         internal readonly MinButton minButton = new MinButton();
-        internal readonly ComboBoxEx portBox = new ComboBoxEx();
+        internal readonly ComboBoxEx portBox = new ComboBoxEx { ContentsCheck = false };
         internal readonly ComboBoxEx macroBox = new ComboBoxEx { ContentsCheck = false };
         internal readonly ButtonEx keyboardButton = new ButtonEx();
         internal readonly Label statusLabel = new Label();
@@ -167,7 +167,15 @@ namespace NxInterface
             {
                 CompilerParameters parameters = new CompilerParameters { GenerateInMemory = true, GenerateExecutable = true };
                 parameters.ReferencedAssemblies.AddRange(new[] { "System.dll", "System.Core.dll", "System.Drawing.dll", "System.Windows.Forms.dll", typeof(NxCommand).Assembly.Location, typeof(Mat).Assembly.Location });
-                results = provider.CompileAssemblyFromFile(parameters, path);
+                try
+                {
+                    results = provider.CompileAssemblyFromFile(parameters, path);
+                }
+                catch (Exception ex) when (ex is IOException || ex is ArgumentException)
+                {
+                    ShowStatus("マクロを読めません: " + ex.Message);
+                    return false;
+                }
             }
             if (results.Errors.HasErrors)
             {
