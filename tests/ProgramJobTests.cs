@@ -27,12 +27,14 @@ namespace Tests
         }
 
         [Fact]
-        public void MacroExitEndsItAndACompileErrorIsRefused()
+        public void MacroExitOrStopEndsItAndACompileErrorIsRefused()
         {
             MainForm form = SerialLink.Ready().Form;
             Assert.True(form.RunMacro(MacroFile("Exit();")));
             Thread.Sleep(1000);
             Assert.False(NxCommand.ExitFlag);
+            Assert.True(form.RunMacro(MacroFile("Wait(30);")));
+            form.StopMacro();
             Assert.True(form.RunMacro(MacroFile("Wait(0.01);")));
             Thread.Sleep(500);
             Assert.False(form.RunMacro(MacroFile("Press(Button.NOPE);")));
