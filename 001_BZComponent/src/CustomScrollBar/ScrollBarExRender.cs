@@ -10,9 +10,11 @@ namespace CustomScrollBar
     /// </summary>
     internal static class ScrollBarExRenderer
     {
-        internal static Color BackColor = Theme.NormalColor;
-        internal static Color ThumbColor = Theme.LightColor;
-        internal static Color ArrowColor = Theme.ForeColor;
+        internal static Color BackColor;
+        internal static Color ThumbColor;
+        internal static Color ArrowColor;
+
+        static ScrollBarExRenderer() => ColorSet();
 
         internal static void ColorSet()
         {
