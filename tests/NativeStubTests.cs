@@ -78,6 +78,11 @@ namespace Tests
                 Assert.Equal("send_stick_r 0 0", Native.TakeBluetoothLog()[2]);
                 NxCommand.HoldEnd(NxCommand.Stick.LEFT);
                 NxCommand.HoldEnd(NxCommand.Stick.RIGHT);
+                Native.TakeBluetoothLog();
+                // A held direction sets only its nibble; the sticks stay centred.
+                NxCommand.Hold(NxCommand.HAT.LEFT, 0);
+                Assert.Equal(new[] { "send_button 080000", "send_stick_l 2055 2040", "send_stick_r 2055 2040" }, Native.TakeBluetoothLog());
+                NxCommand.HoldEnd(NxCommand.HAT.LEFT);
             }
             finally
             {

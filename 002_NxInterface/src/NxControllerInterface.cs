@@ -180,7 +180,7 @@ namespace NxInterface
             if (Hat != 8)
             {
                 // When a direction is held, it replaces whatever direction nibble keyFlag carried.
-                keyFlag &= 0xFFF0FFFF;
+                keyFlag &= 0xFFFFFFFFFFF0FFFF;
                 if (Hat == 0) keyFlag |= 0x020000;
                 if (Hat == 1) keyFlag |= 0x060000;
                 if (Hat == 2) keyFlag |= 0x040000;
