@@ -18,6 +18,7 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <sys/stat.h>
 #include <time.h>
 #include <unistd.h>
 
@@ -167,6 +168,9 @@ static void *feed_from_file(void *path)
 			usleep(30000); /* typing pace: one key event a packet */
 		}
 		fclose(f);
+		struct stat st;
+		if (stat(path, &st) != 0 || !S_ISFIFO(st.st_mode))
+			return NULL; /* a plain file plays once; a FIFO waits for its next writer */
 	}
 }
 
