@@ -67,6 +67,12 @@ namespace Tests
             NxControllerInterface.StartedBluetooth = true;
             try
             {
+                // A press before any state was sent merges the neutral state.
+                typeof(NxControllerInterface).GetField("keyFlagBuf", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, ulong.MaxValue);
+                Native.TakeBluetoothLog();
+                NxCommand.Hold(NxCommand.Button.A, 0);
+                Assert.Equal(new[] { "send_button 000008", "send_stick_l 2055 2040", "send_stick_r 2055 2040" }, Native.TakeBluetoothLog());
+                NxCommand.HoldEnd(NxCommand.Button.A);
                 NxControllerInterface.KeyDataSend(0x8080808000000000);
                 Native.TakeBluetoothLog();
                 NxCommand.Press(NxCommand.Button.A, 0, 0);

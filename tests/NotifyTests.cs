@@ -42,6 +42,12 @@ namespace Tests
                 Assert.True(DateTime.TryParse(message.Substring(9, message.Length - 16), out _));
                 using (Bitmap posted = new Bitmap(image.Substring(7)))
                     Assert.Equal(new Size(20, 10), posted.Size);
+
+                // An endpoint that refuses the connection fails the post, not the program.
+                probe.Start();
+                NxCommand.LineNotifyUrl = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/api/notify";
+                probe.Stop();
+                NxCommand.SendLineNotify("unreachable");
             }
             finally
             {

@@ -119,7 +119,16 @@ namespace NxInterface
                         var imgSc = new StreamContent(imgMs);
                         data.Add(imgSc, "imageFile", "*");
                     }
-                    await client.PostAsync(LineNotifyUrl, data);
+                    // Nothing waits for this method, so a failed post is reported here rather than
+                    // thrown where nothing catches it.
+                    try
+                    {
+                        await client.PostAsync(LineNotifyUrl, data);
+                    }
+                    catch (Exception ex) when (ex is HttpRequestException || ex is System.Threading.Tasks.TaskCanceledException)
+                    {
+                        Console.WriteLine("LINE Notify: " + ex.Message);
+                    }
                 }
             }
         }
@@ -139,7 +148,12 @@ namespace NxInterface
         /// </summary>
         public static System.Drawing.Image ToGrayScale(this System.Drawing.Image src)
         {
-            return new Bitmap(src).ToMat().CvtColor(ColorConversionCodes.BGR2GRAY).ToBitmap();
+            using (Bitmap bitmap = new Bitmap(src))
+            using (Mat mat = bitmap.ToMat())
+            using (Mat gray = mat.CvtColor(ColorConversionCodes.BGR2GRAY))
+            {
+                return gray.ToBitmap();
+            }
         }
 
         /// <summary>
@@ -155,8 +169,11 @@ namespace NxInterface
                 return;
             }
             Rectangle rect = new Rectangle(x, y, width, height);
-            var saveImage = image.Clone(rect, PixelFormat.Format24bppRgb);
-            saveImage.Save("./Captures/" + filename + ".png", ImageFormat.Png);
+            using (image)
+            using (var saveImage = image.Clone(rect, PixelFormat.Format24bppRgb))
+            {
+                saveImage.Save("./Captures/" + filename + ".png", ImageFormat.Png);
+            }
         }
 
         public static void SaveCapture(int x, int y, int width, int height)
@@ -205,7 +222,11 @@ namespace NxInterface
                 bitmap = GetCapture();
             }
 
-            return IsContainTemplate(bitmap, Image.FromFile(templatePath), threshold, useGray);
+            using (bitmap)
+            using (Image template = Image.FromFile(templatePath))
+            {
+                return IsContainTemplate(bitmap, template, threshold, useGray);
+            }
         }
 
         public static bool IsContainTemplate(System.Drawing.Image template, double threshold = 0.8, bool useGray = true)
@@ -217,7 +238,10 @@ namespace NxInterface
                 bitmap = GetCapture();
             }
 
-            return IsContainTemplate(bitmap, template, threshold, useGray);
+            using (bitmap)
+            {
+                return IsContainTemplate(bitmap, template, threshold, useGray);
+            }
         }
 
         public static bool IsContainTemplate(System.Drawing.Image capture, string templatePath, double threshold = 0.8, bool useGray = true)
@@ -233,7 +257,10 @@ namespace NxInterface
                 }
             }
 
-            return IsContainTemplate(capture, Image.FromFile(templatePath), threshold, useGray);
+            using (Image template = Image.FromFile(templatePath))
+            {
+                return IsContainTemplate(capture, template, threshold, useGray);
+            }
         }
 
         public static int IsContainTemplateMax(string[] templatePaths, bool useGray = true)
@@ -244,7 +271,10 @@ namespace NxInterface
                 bitmap = GetCapture();
             }
 
-            return IsContainTemplateMax(bitmap, templatePaths, useGray);
+            using (bitmap)
+            {
+                return IsContainTemplateMax(bitmap, templatePaths, useGray);
+            }
         }
 
         public static int IsContainTemplateMax(System.Drawing.Image[] templates, bool useGray = true)
@@ -255,7 +285,10 @@ namespace NxInterface
                 bitmap = GetCapture();
             }
 
-            return IsContainTemplateMax(bitmap, templates, useGray);
+            using (bitmap)
+            {
+                return IsContainTemplateMax(bitmap, templates, useGray);
+            }
         }
 
         /// <summary>
@@ -282,7 +315,12 @@ namespace NxInterface
                 images[i] = Image.FromFile(templatePaths[i]);
             }
 
-            return IsContainTemplateMax(capture, images, useGray);
+            int index = IsContainTemplateMax(capture, images, useGray);
+            foreach (Image image in images)
+            {
+                image.Dispose();
+            }
+            return index;
         }
 
         /// <summary>
@@ -305,8 +343,12 @@ namespace NxInterface
 
             // Both images go through the same conversion so their Mats share a type, which
             // MatchTemplate requires.
-            using (Mat captureMat = new Bitmap(useGray ? capture.ToGrayScale() : capture).ToMat())
-            using (Mat templateMat = new Bitmap(useGray ? template.ToGrayScale() : template).ToMat())
+            using (Image captureGray = useGray ? capture.ToGrayScale() : null)
+            using (Image templateGray = useGray ? template.ToGrayScale() : null)
+            using (Bitmap captureBitmap = new Bitmap(captureGray ?? capture))
+            using (Bitmap templateBitmap = new Bitmap(templateGray ?? template))
+            using (Mat captureMat = captureBitmap.ToMat())
+            using (Mat templateMat = templateBitmap.ToMat())
             using (Mat outputMat = new Mat())
             {
                 Cv2.MatchTemplate(captureMat, templateMat, outputMat, TemplateMatchModes.CCoeffNormed);
@@ -333,11 +375,15 @@ namespace NxInterface
                 int index = -1;
                 double maxValAll = 0;
 
-                using (Mat captureMat = new Bitmap(useGray ? capture.ToGrayScale() : capture).ToMat())
+                using (Image captureGray = useGray ? capture.ToGrayScale() : null)
+                using (Bitmap captureBitmap = new Bitmap(captureGray ?? capture))
+                using (Mat captureMat = captureBitmap.ToMat())
                 {
                     for (int i = 0; i < templates.Length; i++)
                     {
-                        using (Mat templateMat = new Bitmap(useGray ? templates[i].ToGrayScale() : templates[i]).ToMat())
+                        using (Image templateGray = useGray ? templates[i].ToGrayScale() : null)
+                        using (Bitmap templateBitmap = new Bitmap(templateGray ?? templates[i]))
+                        using (Mat templateMat = templateBitmap.ToMat())
                         using (Mat outputMat = new Mat())
                         {
 

@@ -162,17 +162,20 @@ namespace NxInterface
 
         /// <summary>
         /// Resends the last state passed to KeyDataSend merged with the current statics. Button and
-        /// stick calls use this to update without a full keyFlag.
+        /// stick calls use this to update without a full keyFlag. Before the first KeyDataSend,
+        /// keyFlagBuf still holds its all-ones marker, which is no state, so the neutral one is
+        /// merged instead.
         /// </summary>
         internal static void KeyDataUpdate()
         {
+            UInt64 keyFlag = keyFlagBuf == 0xFFFFFFFFFFFFFFFF ? 0x8080808000000000 : keyFlagBuf;
             if (StartedBluetooth)
             {
-               _btKeyDataUpdate(keyFlagBuf);
+               _btKeyDataUpdate(keyFlag);
                 return;
             }
             if (SerialPort == null || !SerialPort.IsOpen) return;
-            _serKeyDataUpdate(keyFlagBuf);
+            _serKeyDataUpdate(keyFlag);
         }
 
         private static void _btKeyDataUpdate(UInt64 keyFlag)
