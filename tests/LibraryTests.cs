@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using BZComponent;
@@ -50,8 +51,13 @@ namespace Tests
             Assert.Equal(128, tinted.A);
             // libgdiplus keeps the pixel premultiplied, which may round a channel by one.
             Assert.InRange(tinted.R + tinted.G + tinted.B, BZStyle.ForeColor.R + BZStyle.ForeColor.G + BZStyle.ForeColor.B - 3, BZStyle.ForeColor.R + BZStyle.ForeColor.G + BZStyle.ForeColor.B);
+            // Disabling again keeps the original for enabling.
+            button.Enabled = false;
             button.Enabled = true;
             Assert.Equal(Color.FromArgb(128, 255, 0, 0), ((Bitmap)((Button)button).Image).GetPixel(1, 1));
+            button.Enabled = false;
+            button.Image = null;
+            Assert.Null(((Button)button).Image);
         }
 
         [Fact]
@@ -59,16 +65,41 @@ namespace Tests
         {
             ComboBoxEx combo = new ComboBoxEx();
             combo.Items.AddRange(new object[] { "first", "second" });
+            int enabledChanges = 0;
+            combo.EnabledChanged += (sender, e) => enabledChanges++;
             using (Host(combo))
             {
                 combo.Text = "typed";
                 UI.Raise(combo, "OnLeave", System.EventArgs.Empty);
                 Assert.Equal("first", combo.Text);
                 combo.Enabled = false;
+                Assert.Equal(1, enabledChanges);
                 Assert.Equal(ComboBoxStyle.DropDownList, ((ComboBox)combo).DropDownStyle);
+                Assert.Equal(ComboBoxStyle.DropDown, combo.DropDownStyle);
+                combo.DropDownStyle = ComboBoxStyle.DropDown;
                 Assert.Equal(ComboBoxStyle.DropDown, combo.DropDownStyle);
                 combo.Enabled = true;
                 Assert.Equal(ComboBoxStyle.DropDown, ((ComboBox)combo).DropDownStyle);
+
+                // A chosen item that is not a string stays chosen.
+                combo.Items.Clear();
+                combo.Items.AddRange(new object[] { 1, 2 });
+                combo.SelectedIndex = 1;
+                UI.Raise(combo, "OnLeave", System.EventArgs.Empty);
+                Assert.Equal("2", combo.Text);
+            }
+
+            // Rows of a bound table draw their DisplayMember column.
+            System.Data.DataTable table = new System.Data.DataTable();
+            table.Columns.Add("name");
+            table.Rows.Add("bound row");
+            ComboBoxEx bound = new ComboBoxEx { DisplayMember = "name", DataSource = table };
+            using (Host(bound))
+            using (Bitmap canvas = new Bitmap(200, 20))
+            using (Graphics g = Graphics.FromImage(canvas))
+            {
+                UI.Raise(bound, "OnDrawItem", new DrawItemEventArgs(g, bound.Font, new Rectangle(0, 0, 200, 20), 0, DrawItemState.None));
+                Assert.Contains(Enumerable.Range(0, 200), x => canvas.GetPixel(x, 8).ToArgb() != bound.BackColor.ToArgb());
             }
         }
 
@@ -116,6 +147,15 @@ namespace Tests
                 grid.ContextMenuStrip.Show(grid, Point.Empty);
                 Assert.False(menu[0].Enabled || menu[2].Enabled || menu[4].Enabled || menu[9].Enabled);
                 grid.ContextMenuStrip.Close();
+
+                // Removing a row above a group moves the group up with its rows; removing its
+                // parent shows its detail rows as ordinary rows.
+                for (int i = 0; i < 4; i++) grid.Rows.Add("row " + i);
+                grid.Rows[2].SetAccordionRows(1);
+                grid.Rows.RemoveAt(0);
+                Assert.Equal(new[] { false, true, false }, new[] { grid.IsAccordionRow(1), grid.IsAccordionRow(2), grid.Rows[2].Visible });
+                grid.Rows.RemoveAt(1);
+                Assert.True(grid.Rows[1].Visible && !grid.IsAccordionRow(1));
             }
         }
 
@@ -155,9 +195,19 @@ namespace Tests
         public void ResizeKeepsAnIndexedBitmapIndexedAndRecolourKeepsAlpha()
         {
             Bitmap indexed = new Bitmap(4, 4, PixelFormat.Format8bppIndexed);
+            ColorPalette palette = indexed.Palette;
+            palette.Entries[0] = Color.Black;
+            palette.Entries[1] = Color.FromArgb(255, 0, 0);
+            indexed.Palette = palette;
+            BitmapData data = indexed.LockBits(new Rectangle(0, 0, 4, 4), ImageLockMode.WriteOnly, PixelFormat.Format8bppIndexed);
+            System.Runtime.InteropServices.Marshal.Copy(Enumerable.Repeat((byte)1, data.Stride * 4).ToArray(), 0, data.Scan0, data.Stride * 4);
+            indexed.UnlockBits(data);
             Bitmap resized = BZImage.ResizeBitmap(indexed, 8, 6, InterpolationMode.NearestNeighbor);
             Assert.Equal(PixelFormat.Format8bppIndexed, resized.PixelFormat);
             Assert.Equal(new Size(8, 6), resized.Size);
+            data = resized.LockBits(new Rectangle(0, 0, 8, 6), ImageLockMode.ReadOnly, PixelFormat.Format8bppIndexed);
+            Assert.Equal(1, System.Runtime.InteropServices.Marshal.ReadByte(data.Scan0, data.Stride * 3 + 4));
+            resized.UnlockBits(data);
 
             Bitmap image = new Bitmap(2, 1, PixelFormat.Format32bppArgb);
             image.SetPixel(0, 0, Color.FromArgb(40, 1, 2, 3));

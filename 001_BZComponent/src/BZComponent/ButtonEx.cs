@@ -34,6 +34,11 @@ namespace BZComponent
                     // alpha-128 pixel becomes a half-opaque pixel of that color, so the shape
                     // stays visible.
                     ___image = value;
+                    if (value == null)
+                    {
+                        base.Image = null;
+                        return;
+                    }
                     Bitmap bitmap = new Bitmap(value);
                     BitmapAccessor fastBitmap = new BitmapAccessor(bitmap);
                     for (int y = 0; y < fastBitmap.Height; y++)
@@ -55,6 +60,9 @@ namespace BZComponent
             get => ___enabled;
             set
             {
+                // Disabling a disabled button would keep the tinted copy as the original, so it
+                // does nothing.
+                if (!value && !___enabled) return;
                 ___enabled = value;
                 if (value)
                 {

@@ -38,14 +38,17 @@ namespace BZComponent
             }
 
             using (Graphics g = Graphics.FromImage(target))
+            using (Pen pen = new Pen(c))
             {
                 g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
                 // Both diagonals span Width/2-5 to Width/2+4, so the X is 10 pixels square and
                 // centred.
-                g.DrawLine(new Pen(c), target.Width / 2 - size_x, target.Height / 2 - size_x, target.Width / 2 + size_x - 1, target.Height / 2 + size_x - 1);
-                g.DrawLine(new Pen(c), target.Width / 2 - size_x, target.Height / 2 + size_x - 1, target.Width / 2 + size_x - 1, target.Height / 2 - size_x);
+                g.DrawLine(pen, target.Width / 2 - size_x, target.Height / 2 - size_x, target.Width / 2 + size_x - 1, target.Height / 2 + size_x - 1);
+                g.DrawLine(pen, target.Width / 2 - size_x, target.Height / 2 + size_x - 1, target.Width / 2 + size_x - 1, target.Height / 2 - size_x);
             }
+            Image previous = this.BackgroundImage;
             this.BackgroundImage = target;
+            previous?.Dispose();
         }
 
         protected override void OnMouseEnter(EventArgs e)
@@ -82,7 +85,7 @@ namespace BZComponent
                     base.WndProc(ref m);
                     return;
                 }
-                Point p = this.PointToClient(new Point((short)(m.LParam.ToInt32() & 0xffff), (short)(m.LParam.ToInt32() >> 16)));
+                Point p = this.PointToClient(new Point((short)(m.LParam.ToInt64() & 0xffff), (short)(m.LParam.ToInt64() >> 16)));
                 // Besides the top 5 pixels, the rightmost 5 pass through as well, since this
                 // button sits at the window's corner; this lets the form take both top and right
                 // edge resizing there.

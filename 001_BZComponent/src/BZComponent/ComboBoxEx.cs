@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Text;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using static System.Math;
@@ -39,6 +40,7 @@ namespace BZComponent
         {
             if (!readonlyflg2)
             {
+                b.Dispose();
                 if (readonlyflg)
                 {
 					if (base.DropDownStyle == ComboBoxStyle.DropDown)
@@ -114,10 +116,11 @@ namespace BZComponent
             set
             {
                 // While disabled with a stored DropDown, the request goes through the read-only
-                // handler, so the base stays DropDownList.
+                // handler and is stored, so the base stays DropDownList.
                 if (base.DropDownStyle == ComboBoxStyle.DropDownList && settedDropDown == ComboBoxStyle.DropDown && readonlyflg)
                 {
                     OnDropDownStyleChanged(EventArgs.Empty);
+                    settedDropDown = value;
                     return;
                 }
                 base.DropDownStyle = value;
@@ -142,6 +145,7 @@ namespace BZComponent
 
 				BackColor = Theme.DarkColor;
 
+				b.Dispose();
 				if (DropDownStyle == ComboBoxStyle.DropDown)
 				{
 					b = new SolidBrush(Theme.NormalColor);
@@ -176,6 +180,7 @@ namespace BZComponent
 					PointF p1 = new PointF(Width - 13, (Height - 3) / 2);
 					PointF p2 = new PointF(Width - 5, (Height - 3) / 2);
 					PointF p3 = new PointF(Width - 9, (Height + 3) / 2);
+					pth?.Dispose();
 					pth = new GraphicsPath();
 					pth.AddLine(p1, p2);
 					pth.AddLine(p2, p3);
@@ -184,19 +189,19 @@ namespace BZComponent
 						if (this.ClientRectangle.Contains(this.PointToClient(Cursor.Position)) && Enabled)//カーソルが乗っているとき
 						{
 							gtx.SmoothingMode = SmoothingMode.HighQuality;
-							gtx.FillPath(new SolidBrush(BZStyle.HighlightColor), pth);
+							using (Brush brush = new SolidBrush(BZStyle.HighlightColor)) gtx.FillPath(brush, pth);
 							gtx.SmoothingMode = SmoothingMode.None;
-							gtx.FillRectangle(new SolidBrush(BackColor), 1, 1, Width - SystemInformation.HorizontalScrollBarArrowWidth - 2, Height - 2);
-							gtx.FillRectangle(new SolidBrush(BZStyle.HighlightColor), Width - SystemInformation.HorizontalScrollBarArrowWidth - 1, 1, 1, Height - 2);
+							using (Brush brush = new SolidBrush(BackColor)) gtx.FillRectangle(brush, 1, 1, Width - SystemInformation.HorizontalScrollBarArrowWidth - 2, Height - 2);
+							using (Brush brush = new SolidBrush(BZStyle.HighlightColor)) gtx.FillRectangle(brush, Width - SystemInformation.HorizontalScrollBarArrowWidth - 1, 1, 1, Height - 2);
 							Rectangle r = new Rectangle(0, 0, this.Width, this.Height);
 							ControlPaint.DrawBorder(gtx, r, BZStyle.HighlightColor, _borderStyle);
 						}
 						else
 						{
 							gtx.SmoothingMode = SmoothingMode.HighQuality;
-							gtx.FillPath(new SolidBrush(Theme.ForeColor), pth);
+							using (Brush brush = new SolidBrush(Theme.ForeColor)) gtx.FillPath(brush, pth);
 							gtx.SmoothingMode = SmoothingMode.None;
-							gtx.FillRectangle(new SolidBrush(BackColor), 1, 1, Width - SystemInformation.HorizontalScrollBarArrowWidth - 1, Height - 2);
+							using (Brush brush = new SolidBrush(BackColor)) gtx.FillRectangle(brush, 1, 1, Width - SystemInformation.HorizontalScrollBarArrowWidth - 1, Height - 2);
 							Rectangle r = new Rectangle(0, 0, Width, Height);
 							ControlPaint.DrawBorder(gtx, r, Theme.NormalColor, _borderStyle);
 						}
@@ -206,28 +211,28 @@ namespace BZComponent
 						if (this.ClientRectangle.Contains(this.PointToClient(Cursor.Position)) && Enabled)//カーソルが乗っているとき
 						{
 							gtx.SmoothingMode = SmoothingMode.HighQuality;
-							gtx.FillPath(new SolidBrush(BZStyle.HighlightColor), pth);
+							using (Brush brush = new SolidBrush(BZStyle.HighlightColor)) gtx.FillPath(brush, pth);
 							gtx.SmoothingMode = SmoothingMode.None;
-							gtx.FillRectangle(new SolidBrush(Theme.NormalColor), 1, 1, Width - SystemInformation.HorizontalScrollBarArrowWidth - 1, Height - 2);
-							gtx.FillRectangle(new SolidBrush(BZStyle.HighlightColor), Width - SystemInformation.HorizontalScrollBarArrowWidth - 1, 1, 1, Height - 2);
+							using (Brush brush = new SolidBrush(Theme.NormalColor)) gtx.FillRectangle(brush, 1, 1, Width - SystemInformation.HorizontalScrollBarArrowWidth - 1, Height - 2);
+							using (Brush brush = new SolidBrush(BZStyle.HighlightColor)) gtx.FillRectangle(brush, Width - SystemInformation.HorizontalScrollBarArrowWidth - 1, 1, 1, Height - 2);
 							Rectangle r = new Rectangle(0, 0, Width, Height);
 							ControlPaint.DrawBorder(gtx, r, Theme.NormalColor, _borderStyle);
 							gtx.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
 							// Vertical text offset: Height 21 with a 12.5 px line height gives
 							// Ceiling(2.75) = 3.
-							gtx.DrawString(Text, Font, new SolidBrush(ForeColor), new Point(1, (int)Ceiling((Height - Font.GetHeight() - 3) / 2)));
+							using (Brush brush = new SolidBrush(ForeColor)) gtx.DrawString(Text, Font, brush, new Point(1, (int)Ceiling((Height - Font.GetHeight() - 3) / 2)));
 						}
 						else
 						{
 							gtx.SmoothingMode = SmoothingMode.HighQuality;
-							gtx.FillPath(new SolidBrush(Theme.ForeColor), pth);
+							using (Brush brush = new SolidBrush(Theme.ForeColor)) gtx.FillPath(brush, pth);
 							gtx.SmoothingMode = SmoothingMode.None;
-							gtx.FillRectangle(new SolidBrush(BackColor), 1, 1, Width - SystemInformation.HorizontalScrollBarArrowWidth - 1, Height - 2);
+							using (Brush brush = new SolidBrush(BackColor)) gtx.FillRectangle(brush, 1, 1, Width - SystemInformation.HorizontalScrollBarArrowWidth - 1, Height - 2);
 							Rectangle r = new Rectangle(0, 0, Width, Height);
 							ControlPaint.DrawBorder(gtx, r, Theme.NormalColor, _borderStyle);
 							gtx.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
 							var sizeNow = gtx.MeasureString("teststring", Font);
-							gtx.DrawString(Text, Font, new SolidBrush(ForeColor), new Point(1, (int)Ceiling((Height - Font.GetHeight() - 3) / 2)));
+							using (Brush brush = new SolidBrush(ForeColor)) gtx.DrawString(Text, Font, brush, new Point(1, (int)Ceiling((Height - Font.GetHeight() - 3) / 2)));
 						}
 					}
 					// A zero wParam is a normal paint, so BeginPaint and EndPaint validate the
@@ -293,6 +298,7 @@ namespace BZComponent
 					this.readonlyflg2 = false;
 				}
 				readonlyflg = true;
+				base.OnEnabledChanged(e);
 			}
 		}
 
@@ -345,9 +351,9 @@ namespace BZComponent
 			}
 			else
 			{
-				// DisplayMember is looked up by reflection as a property name on each item's
-				// runtime type.
-				e.Graphics.DrawString(Items[e.Index].GetType().GetProperty(DisplayMember).GetValue(Items[e.Index]).ToString(), e.Font, new SolidBrush(ForeColor), e.Bounds, StringFormat.GenericDefault);
+				// GetItemText reads DisplayMember through the item's property descriptors, so it also
+				// finds the columns of data row views.
+				e.Graphics.DrawString(GetItemText(Items[e.Index]), e.Font, new SolidBrush(ForeColor), e.Bounds, StringFormat.GenericDefault);
 			}
 
 			e.DrawFocusRectangle();
@@ -363,7 +369,7 @@ namespace BZComponent
 			{
 				if (Items.Count > 0)
 				{
-					if (!Items.Contains(Text))
+					if (!Items.Cast<object>().Any(item => item.ToString() == Text))
 					{
 						Text = Items[0].ToString();
 					}
@@ -380,6 +386,12 @@ namespace BZComponent
 			if (disposing && (components != null))
 			{
 				components.Dispose();
+			}
+			if (disposing)
+			{
+				b.Dispose();
+				g.Dispose();
+				pth?.Dispose();
 			}
 			base.Dispose(disposing);
 		}

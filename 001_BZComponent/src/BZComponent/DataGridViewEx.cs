@@ -15,7 +15,8 @@ namespace BZComponent
 		private DGVSearch dgvSearch;
 		/// <summary>
 		/// True marks a detail row folded under the nearest earlier row that is not a detail row.
-		/// Both lists only grow at the end, padded with false and 0, and must stay the same length.
+		/// Both lists grow at the end, padded with false and 0, lose the positions of removed rows,
+		/// and must stay the same length.
 		/// </summary>
 		internal List<Boolean> indexlist = new List<Boolean>();
 		/// <summary>
@@ -295,23 +296,34 @@ namespace BZComponent
 		/// </summary>
 		protected override void OnRowsRemoved(DataGridViewRowsRemovedEventArgs e)
 		{
-			// Removing a parent turns the detail rows after it into ordinary rows. The lists are
-			// not shortened; only their flags are cleared.
+			// Removing a parent turns the detail rows after it into ordinary, shown rows. The
+			// removed positions then leave both lists, so the flags of later rows move up with
+			// their rows, and a stored parent index after them drops by the rows removed.
 			for (Int32 j = e.RowIndex; j < e.RowIndex + e.RowCount; j++)
 			{
 				if(j + 1 >= this.indexlist.Count)
 				{
 					break;
 				}
-				if(indexlist[j + 1] == true)
+				if(indexlist[j] == false && indexlist[j + 1] == true)
 				{
 					expandlist[j] = 0;
 					for (Int32 i = j + 1; indexlist.Count > i && indexlist[i] == true; i++)
 					{
 						indexlist[i] = false;
 						expandlist[i] = 0;
+						if (i >= e.RowIndex + e.RowCount) this.Rows[i - e.RowCount].Visible = true;
 					}
 				}
+			}
+			if (e.RowIndex < indexlist.Count)
+			{
+				indexlist.RemoveRange(e.RowIndex, Math.Min(e.RowCount, indexlist.Count - e.RowIndex));
+				expandlist.RemoveRange(e.RowIndex, Math.Min(e.RowCount, expandlist.Count - e.RowIndex));
+			}
+			for (Int32 k = 0; k < expandlist.Count; k++)
+			{
+				if (expandlist[k] > e.RowIndex + e.RowCount) expandlist[k] -= e.RowCount;
 			}
 			base.OnRowsRemoved(e);
 		}
@@ -502,7 +514,8 @@ namespace BZComponent
 							this.ClearSelection();
 							try
 							{
-								this.CurrentCell = this[hti.ColumnIndex, hti.RowIndex];
+								// A row header hit reports column -1, so column 0 is used.
+								this.CurrentCell = this[Math.Max(0, hti.ColumnIndex), hti.RowIndex];
 							}
 							catch
 							{

@@ -189,14 +189,16 @@ namespace BZComponent
 					}
 				}
 
-				g.FillRectangle(new SolidBrush(Theme.BackColor), 1, 1, clip.Width - button.Width, clip.Height - 2);
+				// The client size, not the paint clip, sets the area: a partial repaint has a
+				// smaller clip, and drawing outside it is clipped away anyway.
+				using (Brush brush = new SolidBrush(Theme.BackColor)) g.FillRectangle(brush, 1, 1, this.ClientSize.Width - button.Width, this.ClientSize.Height - 2);
 				if (button.Contains(this.PointToClient(Cursor.Position)) && this.Enabled)
 				{
-					g.FillRectangle(new SolidBrush(Theme.LightColor), button.X, button.Y, button.Width, button.Height);
+					using (Brush brush = new SolidBrush(Theme.LightColor)) g.FillRectangle(brush, button.X, button.Y, button.Width, button.Height);
 				}
 				else
 				{
-					g.FillRectangle(new SolidBrush(Theme.NormalColor), button.X, button.Y, button.Width, button.Height);
+					using (Brush brush = new SolidBrush(Theme.NormalColor)) g.FillRectangle(brush, button.X, button.Y, button.Width, button.Height);
 				}
 
 				// Scales the icon to 60% of the button's shorter side. A 20 by 18 button and a 32
@@ -217,36 +219,38 @@ namespace BZComponent
 				if (this.ClientRectangle.Contains(this.PointToClient(Cursor.Position)) && this.Enabled)
 				{
 					bmpResized = BZImage.CorrectColorImage(BZImage.ResizeBitmap(calendarBitmap, (Int32)(calendarBitmap.Width * ratio), (Int32)(calendarBitmap.Height * ratio), InterpolationMode.HighQualityBicubic), BZStyle.HighlightColor);
-					g.DrawRectangle(new Pen(BZStyle.HighlightColor), 0, 0, this.Width - 1, this.Height - 1);
-					g.DrawLine(new Pen(BZStyle.HighlightColor), button.X, button.Y, button.X, button.Y + button.Height);
+					using (Pen pen = new Pen(BZStyle.HighlightColor)) g.DrawRectangle(pen, 0, 0, this.Width - 1, this.Height - 1);
+					using (Pen pen = new Pen(BZStyle.HighlightColor)) g.DrawLine(pen, button.X, button.Y, button.X, button.Y + button.Height);
 					g.SmoothingMode = SmoothingMode.HighQuality;
-					g.FillPath(new SolidBrush(BZStyle.HighlightColor), path);
+					using (Brush brush = new SolidBrush(BZStyle.HighlightColor)) g.FillPath(brush, path);
 					
 				}
 				else
 				{
 					bmpResized = BZImage.CorrectColorImage(BZImage.ResizeBitmap(calendarBitmap, (Int32)(calendarBitmap.Width * ratio), (Int32)(calendarBitmap.Height * ratio), InterpolationMode.HighQualityBicubic), Theme.TextFont);
-					g.DrawRectangle(new Pen(Theme.NormalColor), 0, 0, this.Width - 1, this.Height - 1);
+					using (Pen pen = new Pen(Theme.NormalColor)) g.DrawRectangle(pen, 0, 0, this.Width - 1, this.Height - 1);
 					g.SmoothingMode = SmoothingMode.HighQuality;
-					g.FillPath(new SolidBrush(Theme.ForeColor), path);
+					using (Brush brush = new SolidBrush(Theme.ForeColor)) g.FillPath(brush, path);
 				}
 				g.SmoothingMode = SmoothingMode.None;
 				g.DrawImage(bmpResized, new Point(button.X + 3, (button.Y + button.Height / 2) - (bmpResized.Height / 2)));
+				bmpResized.Dispose();
+				path.Dispose();
 
 				if (x != 0 && y != 0)
 				{
-					g.FillRectangle(new SolidBrush(BZStyle.HighlightColor), x, y, colorWidth, this.Font.Height);
+					using (Brush brush = new SolidBrush(BZStyle.HighlightColor)) g.FillRectangle(brush, x, y, colorWidth, colorHeight);
 				}
 				g.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
 
 				SizeF sz = g.MeasureString("teststring", this.Font);
 				if (this.Enabled)
 				{
-					g.DrawString(this.Text, this.Font, new SolidBrush(Theme.TextFont), new Point(0, (Int32)Math.Ceiling((this.Height - this.Font.GetHeight() - 3) / 2)));
+					using (Brush brush = new SolidBrush(Theme.TextFont)) g.DrawString(this.Text, this.Font, brush, new Point(0, (Int32)Math.Ceiling((this.Height - this.Font.GetHeight() - 3) / 2)));
 				}
 				else
 				{
-					g.DrawString(this.Text, this.Font, new SolidBrush(Theme.ForeColor), new Point(0, (Int32)Math.Ceiling((this.Height - this.Font.GetHeight() - 3) / 2)));
+					using (Brush brush = new SolidBrush(Theme.ForeColor)) g.DrawString(this.Text, this.Font, brush, new Point(0, (Int32)Math.Ceiling((this.Height - this.Font.GetHeight() - 3) / 2)));
 				}
 			}
 		}

@@ -55,7 +55,7 @@ namespace BZComponent
             {
                 return;
             }
-            Point p = PointToClient(new Point((short)(m.LParam.ToInt32() & 0xffff), (short)(m.LParam.ToInt32() >> 16)));
+            Point p = PointToClient(new Point((short)(m.LParam.ToInt64() & 0xffff), (short)(m.LParam.ToInt64() >> 16)));
             if (WindowState != FormWindowState.Maximized)
             {
                 bool left = p.X < Edge, right = p.X >= ClientSize.Width - Edge, top = p.Y < Edge, bottom = p.Y >= ClientSize.Height - Edge;

@@ -44,32 +44,35 @@ namespace BZComponent
                 if (this.BackColor == Theme.HighlightColor) c = Color.White;
             }
 
-            // A new bitmap replaces BackgroundImage on every redraw, and a zero Width or Height
-            // makes the Bitmap constructor throw.
+            // A new bitmap replaces BackgroundImage on every redraw, which disposes the one it
+            // replaces, and a zero Width or Height makes the Bitmap constructor throw.
             Bitmap target = new Bitmap(this.Width, this.Height);
             using (Graphics g = Graphics.FromImage(target))
+            using (Pen pen = new Pen(c))
             {
                 // With no form attached the maximize glyph is drawn; otherwise the restore glyph
                 // is shown when the form is maximized.
                 if (PForm == null || PForm.WindowState != FormWindowState.Maximized)
                 {
-                    g.DrawLine(new Pen(c), this.Width / 2 - size_x, this.Height / 2 - size_x, this.Width / 2 + size_x - 1, this.Height / 2 - size_x);
-                    g.DrawLine(new Pen(c), this.Width / 2 - size_x, this.Height / 2 - size_x, this.Width / 2 - size_x, this.Height / 2 + size_x - 1);
-                    g.DrawLine(new Pen(c), this.Width / 2 - size_x, this.Height / 2 + size_x - 1, this.Width / 2 + size_x - 1, this.Height / 2 + size_x - 1);
-                    g.DrawLine(new Pen(c), this.Width / 2 + size_x - 1, this.Height / 2 + size_x - 1, this.Width / 2 + size_x - 1, this.Height / 2 - size_x);
+                    g.DrawLine(pen, this.Width / 2 - size_x, this.Height / 2 - size_x, this.Width / 2 + size_x - 1, this.Height / 2 - size_x);
+                    g.DrawLine(pen, this.Width / 2 - size_x, this.Height / 2 - size_x, this.Width / 2 - size_x, this.Height / 2 + size_x - 1);
+                    g.DrawLine(pen, this.Width / 2 - size_x, this.Height / 2 + size_x - 1, this.Width / 2 + size_x - 1, this.Height / 2 + size_x - 1);
+                    g.DrawLine(pen, this.Width / 2 + size_x - 1, this.Height / 2 + size_x - 1, this.Width / 2 + size_x - 1, this.Height / 2 - size_x);
                 }
                 else
                 {
                     // Restore glyph: a front box lowered by 2 pixels, plus the top and right edges
                     // of a back box offset behind it.
-                    g.DrawRectangle(new Pen(c), this.Width / 2 - size_x, this.Height / 2 - size_x + 2, size_x * 2 - 3, size_x * 2 - 3);
-                    g.DrawLine(new Pen(c), this.Width / 2 - size_x + 2, this.Height / 2 - size_x, this.Width / 2 - size_x + 2, this.Height / 2 - size_x + 2);
-                    g.DrawLine(new Pen(c), this.Width / 2 - size_x + 2, this.Height / 2 - size_x, this.Width / 2 + size_x - 1, this.Height / 2 - size_x);
-                    g.DrawLine(new Pen(c), this.Width / 2 + size_x - 1, this.Height / 2 - size_x, this.Width / 2 + size_x - 1, this.Height / 2 + size_x - 3);
-                    g.DrawLine(new Pen(c), this.Width / 2 + size_x - 1, this.Height / 2 + size_x - 3, this.Width / 2 + size_x - 3, this.Height / 2 + size_x - 3);
+                    g.DrawRectangle(pen, this.Width / 2 - size_x, this.Height / 2 - size_x + 2, size_x * 2 - 3, size_x * 2 - 3);
+                    g.DrawLine(pen, this.Width / 2 - size_x + 2, this.Height / 2 - size_x, this.Width / 2 - size_x + 2, this.Height / 2 - size_x + 2);
+                    g.DrawLine(pen, this.Width / 2 - size_x + 2, this.Height / 2 - size_x, this.Width / 2 + size_x - 1, this.Height / 2 - size_x);
+                    g.DrawLine(pen, this.Width / 2 + size_x - 1, this.Height / 2 - size_x, this.Width / 2 + size_x - 1, this.Height / 2 + size_x - 3);
+                    g.DrawLine(pen, this.Width / 2 + size_x - 1, this.Height / 2 + size_x - 3, this.Width / 2 + size_x - 3, this.Height / 2 + size_x - 3);
                 }
             }
+            Image previous = this.BackgroundImage;
             this.BackgroundImage = target;
+            previous?.Dispose();
         }
 
 
@@ -103,8 +106,9 @@ namespace BZComponent
 
         protected override void WndProc(ref Message m)
         {
-            // 0x0084 is WM_NCHITTEST. The screen point in LParam is split into signed 16-bit
-            // halves so coordinates on monitors left of or above the primary stay correct.
+            // 0x0084 is WM_NCHITTEST. The screen point in LParam is read as 64 bits, which a
+            // 64-bit process needs, and split into signed 16-bit halves so coordinates on
+            // monitors left of or above the primary stay correct.
             if (m.Msg == 0x0084 && !this.DesignMode)
             {
                 if (PForm == null || PForm.WindowState == FormWindowState.Maximized)
@@ -112,7 +116,7 @@ namespace BZComponent
                     base.WndProc(ref m);
                     return;
                 }
-                Point p = this.PointToClient(new Point((short)(m.LParam.ToInt32() & 0xffff), (short)(m.LParam.ToInt32() >> 16)));
+                Point p = this.PointToClient(new Point((short)(m.LParam.ToInt64() & 0xffff), (short)(m.LParam.ToInt64() >> 16)));
                 // The top 5 pixels answer -1 (HTTRANSPARENT), so the hit passes to the form
                 // underneath and its top edge can still be grabbed for resizing. A maximized form
                 // has no resize edge, so the hit is handled normally there.

@@ -51,12 +51,16 @@ namespace BZComponent
 
             Bitmap temp = new Bitmap(this.Width, this.Height);
             using (Graphics g = Graphics.FromImage(temp))
+            using (Pen pen = new Pen(c))
             {
 
-                g.DrawLine(new Pen(c), target.Width / 2 - size_x, target.Height / 2 + 1, target.Width / 2 + size_x - 1, target.Height / 2 + 1);
+                g.DrawLine(pen, target.Width / 2 - size_x, target.Height / 2 + 1, target.Width / 2 + size_x - 1, target.Height / 2 + 1);
 
             }
+            target.Dispose();
+            Image previous = this.BackgroundImage;
             this.BackgroundImage = temp;
+            previous?.Dispose();
         }
 
         protected override void OnMouseEnter(EventArgs e)
@@ -95,7 +99,7 @@ namespace BZComponent
                     base.WndProc(ref m);
                     return;
                 }
-                Point p = this.PointToClient(new Point((short)(m.LParam.ToInt32() & 0xffff), (short)(m.LParam.ToInt32() >> 16)));
+                Point p = this.PointToClient(new Point((short)(m.LParam.ToInt64() & 0xffff), (short)(m.LParam.ToInt64() >> 16)));
                 if (p.Y > 5)
                 {
                     base.WndProc(ref m);

@@ -81,7 +81,7 @@ namespace BZComponent
             using (Graphics g = Graphics.FromImage(img))
             {
                 g.SmoothingMode = SmoothingMode.HighQuality;
-                g.FillPath(new SolidBrush(Theme.ForeColor), path);
+                using (Brush brush = new SolidBrush(Theme.ForeColor)) g.FillPath(brush, path);
                 g.SmoothingMode = SmoothingMode.None;
             }
             // The down image is cloned before the flip, so it keeps the original orientation.
@@ -89,6 +89,8 @@ namespace BZComponent
             downButtonPanel.Image = (Bitmap)img.Clone();
             img.RotateFlip(RotateFlipType.Rotate180FlipX);
             upButtonPanel.Image = (Bitmap)img.Clone();
+            img.Dispose();
+            path.Dispose();
             upButtonPanel.Click += (sender, args) =>
             {
                 // The step is clamped so Value never drops below Minimum. Without the clamp,

@@ -62,6 +62,7 @@ namespace BZComponent.BZMethod
                 BitmapData newData = formatted.LockBits(new Rectangle(0, 0, formatted.Width, formatted.Height), ImageLockMode.ReadWrite, formatted.PixelFormat);
 
                 int originalBytesPerPixel = 3;
+                System.Drawing.Color[] entries = colorPalette.Entries;
                 int destinationStride = newData.Stride;
                 int originalStride = originalData.Stride;
 
@@ -74,7 +75,7 @@ namespace BZComponent.BZMethod
                     {
                         for (int x = 0; x < originalData.Width; x++)
                         {
-                            byte palleteIndex = originalScan0[x * originalBytesPerPixel + y * originalStride];
+                            byte palleteIndex = NearestIndex(entries, originalScan0 + x * originalBytesPerPixel + y * originalStride);
                             destinationScan0[x + y * destinationStride] = palleteIndex;
                         }
                     }
@@ -94,6 +95,25 @@ namespace BZComponent.BZMethod
             }
 
             return formatted;
+        }
+
+        /// <summary>
+        /// The index of the palette colour nearest to the 24bpp pixel at p, which is stored as
+        /// blue, green, red.
+        /// </summary>
+        private static unsafe byte NearestIndex(System.Drawing.Color[] entries, byte* p)
+        {
+            int best = 0, bestDistance = int.MaxValue;
+            for (int i = 0; i < entries.Length; i++)
+            {
+                int b = entries[i].B - p[0], g = entries[i].G - p[1], r = entries[i].R - p[2];
+                if (b * b + g * g + r * r < bestDistance)
+                {
+                    best = i;
+                    bestDistance = b * b + g * g + r * r;
+                }
+            }
+            return (byte)best;
         }
 
         /// <summary>
