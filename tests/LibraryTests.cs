@@ -148,14 +148,17 @@ namespace Tests
                 Assert.False(menu[0].Enabled || menu[2].Enabled || menu[4].Enabled || menu[9].Enabled);
                 grid.ContextMenuStrip.Close();
 
-                // Removing a row above a group moves the group up with its rows; removing its
-                // parent shows its detail rows as ordinary rows.
-                for (int i = 0; i < 4; i++) grid.Rows.Add("row " + i);
-                grid.Rows[2].SetAccordionRows(1);
+                // Removing a row above a group moves the group up with its rows, removing a detail
+                // row keeps the rest of its group, and removing the parent shows its detail rows
+                // as ordinary rows.
+                for (int i = 0; i < 5; i++) grid.Rows.Add("row " + i);
+                grid.Rows[1].SetAccordionRows(2);
                 grid.Rows.RemoveAt(0);
-                Assert.Equal(new[] { false, true, false }, new[] { grid.IsAccordionRow(1), grid.IsAccordionRow(2), grid.Rows[2].Visible });
+                Assert.Equal(new[] { false, true, false }, new[] { grid.IsAccordionRow(0), grid.IsAccordionRow(2), grid.Rows[2].Visible });
                 grid.Rows.RemoveAt(1);
-                Assert.True(grid.Rows[1].Visible && !grid.IsAccordionRow(1));
+                Assert.True(grid.IsAccordionRow(1) && !grid.Rows[1].Visible);
+                grid.Rows.RemoveAt(0);
+                Assert.True(grid.Rows[0].Visible && !grid.IsAccordionRow(0));
             }
         }
 
