@@ -107,10 +107,11 @@ namespace BZComponent.BZMethod
             for (int i = 0; i < entries.Length; i++)
             {
                 int b = entries[i].B - p[0], g = entries[i].G - p[1], r = entries[i].R - p[2];
-                if (b * b + g * g + r * r < bestDistance)
+                int distance = b * b + g * g + r * r;
+                if (distance < bestDistance)
                 {
                     best = i;
-                    bestDistance = b * b + g * g + r * r;
+                    bestDistance = distance;
                 }
             }
             return (byte)best;
