@@ -352,7 +352,7 @@ namespace NxInterface
             using (Mat outputMat = new Mat())
             {
                 Cv2.MatchTemplate(captureMat, templateMat, outputMat, TemplateMatchModes.CCoeffNormed);
-                Cv2.MinMaxLoc(outputMat, out _, out double maxVal, out _, out OpenCvSharp.Point maxLoc);
+                Cv2.MinMaxLoc(outputMat, out _, out double maxVal, out _, out _);
                 if (maxVal >= threshold)
                 {
                     return true;
@@ -388,7 +388,7 @@ namespace NxInterface
                         {
 
                             Cv2.MatchTemplate(captureMat, templateMat, outputMat, TemplateMatchModes.CCoeffNormed);
-                            Cv2.MinMaxLoc(outputMat, out _, out double maxVal, out _, out OpenCvSharp.Point maxLoc);
+                            Cv2.MinMaxLoc(outputMat, out _, out double maxVal, out _, out _);
                             // With <=, a tie goes to the later template. A score of exactly 0 can
                             // be chosen, but a negative CCoeffNormed score never can.
                             if (maxValAll <= maxVal)
@@ -1109,8 +1109,8 @@ namespace NxInterface
                 // X is rounded up and Y rounded down around 127.5. For example, 0° gives X=255,
                 // Y=127; 90° gives X=128, Y=255; -90° gives X=128, Y=0; -180° gives X=0, Y=127;
                 // 45° gives X=218, Y=217; magnification 0 gives X=128, Y=127. Positive Y is up.
-                X = (int)Math.Ceiling((double)127.5 * Math.Cos(angle * Math.PI / 180) * magnification + 127.5);
-                Y = (int)Math.Floor((double)127.5 * Math.Sin(angle * Math.PI / 180) * magnification + 127.5);
+                X = (int)Math.Ceiling(127.5 * Math.Cos(angle * Math.PI / 180) * magnification + 127.5);
+                Y = (int)Math.Floor(127.5 * Math.Sin(angle * Math.PI / 180) * magnification + 127.5);
 
             }
 

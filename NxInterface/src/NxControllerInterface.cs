@@ -25,7 +25,7 @@ namespace NxInterface
         [DllImport("btkeyLib.dll", EntryPoint = "start_gamepad")]
         static internal extern void StartGamepad();
         [DllImport("btkeyLib.dll", EntryPoint = "send_padcolor")]
-        private static extern void __send_padcolor(uint pad_color, uint button_color, uint leftgrip_color, uint rightgrip_color);
+        private static extern void _sendPadcolor(uint pad_color, uint button_color, uint leftgrip_color, uint rightgrip_color);
         [DllImport("btkeyLib.dll", EntryPoint = "send_amiibo")]
         private static extern void _sendAmiibo(string filename);
         [DllImport("btkeyLib.dll", EntryPoint = "get_rumble")]
@@ -144,7 +144,7 @@ namespace NxInterface
             uint new_button_color = (uint)((button_color.R) | (button_color.G << 8) | (button_color.B << 16));
             uint new_leftgrip_color = (uint)((leftgrip_color.R) | (leftgrip_color.G << 8) | (leftgrip_color.B << 16));
             uint new_rightgrip_color = (uint)((rightgrip_color.R) | (rightgrip_color.G << 8) | (rightgrip_color.B << 16));
-            __send_padcolor(new_pad_color, new_button_color, new_leftgrip_color, new_rightgrip_color);
+            _sendPadcolor(new_pad_color, new_button_color, new_leftgrip_color, new_rightgrip_color);
         }
 
         internal static void KeyDataUpdate(UInt64 keyFlag)
@@ -236,7 +236,7 @@ namespace NxInterface
             _sendStickR(rh, rv);
         }
 
-        private static void _serKeyDataUpdate2(UInt64 keyFlag)
+        private static void _serKeyDataUpdateLine(UInt64 keyFlag)
         {
             keyFlag |= ButtonFlag;
             if (Hat != 8)
@@ -254,10 +254,10 @@ namespace NxInterface
             string line = "";
             uint b1 = 0;
             uint b2 = 0;
-            uint ax = 0x80;
-            uint ay = 0x80;
-            uint bx = 0x80;
-            uint _by = 0x80;
+            uint lv = 0x80;
+            uint lh = 0x80;
+            uint rh = 0x80;
+            uint rv = 0x80;
             if ((keyFlag & 0x8) != 0) b1 |= 4;
             if ((keyFlag & 0x4) != 0) b1 |= 2;
             if ((keyFlag & 0x2) != 0) b1 |= 8;
@@ -292,21 +292,21 @@ namespace NxInterface
 
             // Bits 24–31 of keyFlag pin a stick axis to 0 or 0xFF and take priority over the
             // stored stick values.
-            if ((keyFlag & 0x01000000) != 0) ax = 0;
-            else if ((keyFlag & 0x02000000) != 0) ax = 0xFF;
-            else ax = LY;
-            if ((keyFlag & 0x04000000) != 0) ay = 0xFF;
-            else if ((keyFlag & 0x08000000) != 0) ay = 0;
-            else ay = LX;
-            if ((keyFlag & 0x10000000) != 0) _by = 0;
-            else if ((keyFlag & 0x20000000) != 0) _by = 0xFF;
-            else _by = RY;
-            if ((keyFlag & 0x40000000) != 0) bx = 0xFF;
-            else if ((keyFlag & 0x80000000) != 0) bx = 0;
-            else bx = RX;
+            if ((keyFlag & 0x01000000) != 0) lv = 0;
+            else if ((keyFlag & 0x02000000) != 0) lv = 0xFF;
+            else lv = LY;
+            if ((keyFlag & 0x04000000) != 0) lh = 0xFF;
+            else if ((keyFlag & 0x08000000) != 0) lh = 0;
+            else lh = LX;
+            if ((keyFlag & 0x10000000) != 0) rv = 0;
+            else if ((keyFlag & 0x20000000) != 0) rv = 0xFF;
+            else rv = RY;
+            if ((keyFlag & 0x40000000) != 0) rh = 0xFF;
+            else if ((keyFlag & 0x80000000) != 0) rh = 0;
+            else rh = RX;
 
             // Writes one text line of hex fields ending in a carriage return.
-            line = String.Format("{0:X4} {1:X2} {2:X2} {3:X2} {4:X2} {5:X2}\r", b1, b2, ay, ax, bx, _by);
+            line = String.Format("{0:X4} {1:X2} {2:X2} {3:X2} {4:X2} {5:X2}\r", b1, b2, lh, lv, rh, rv);
             SerialPort.Write(line);
         }
 
@@ -426,26 +426,26 @@ namespace NxInterface
                                 // stick bytes go to buf[6] and buf[7]. LX, LY, RX and RY replace a
                                 // byte only when they are not 128.
                                 UInt64 l = ((keyFlag >> 32) & 0xFFFF);
-                                uint _bx = (uint)(l & 0xFFul);
-                                uint _by = (uint)(l >> 8);
+                                uint _lv = (uint)(l & 0xFFul);
+                                uint _lh = (uint)(l >> 8);
                                 UInt64 r = ((keyFlag >> 48) & 0xFFFF);
-                                uint _lx = (uint)(r & 0xFFul);
-                                uint _ly = (uint)(r >> 8);
+                                uint _rv = (uint)(r & 0xFFul);
+                                uint _rh = (uint)(r >> 8);
                                 if (LX != 128)
                                 {
-                                    _by = LX;
+                                    _lh = LX;
                                 }
                                 if (LY != 128)
                                 {
-                                    _bx = LY;
+                                    _lv = LY;
                                 }
                                 if (RX != 128)
                                 {
-                                    _ly = RX;
+                                    _rh = RX;
                                 }
                                 if (RY != 128)
                                 {
-                                    _lx = RY;
+                                    _rv = RY;
                                 }
                                 // The key event code becomes press 1, release 2, special press 3
                                 // (1 + 2), special release 4 (0x30000 sets both flags, 2 + 2) and
@@ -461,10 +461,10 @@ namespace NxInterface
                                 buf[1] = (byte)((_b1 >> 2) & 0xFF);
                                 buf[2] = (byte)((_b1 >> 10) & 0xFF);
                                 buf[3] = (byte)_b2;
-                                buf[4] = (byte)_by;
-                                buf[5] = (byte)_bx;
-                                buf[6] = (byte)_ly;
-                                buf[7] = (byte)_lx;
+                                buf[4] = (byte)_lh;
+                                buf[5] = (byte)_lv;
+                                buf[6] = (byte)_rh;
+                                buf[7] = (byte)_rv;
                                 buf[8] = (byte)_kv;
                                 buf[9] = (byte)kv;
                                 kv = 0;
