@@ -6,10 +6,10 @@ namespace BZComponent
 {
     public class ButtonEx : Button
     {
-        private Image ___image = null;
+        private Image originalImage = null;
         private Panel barrier = new Panel();
         private System.ComponentModel.IContainer components;
-        private bool ___enabled = true;
+        private bool enabled = true;
 
         public ButtonEx()
         {
@@ -18,12 +18,12 @@ namespace BZComponent
 
         public new Image Image
         {
-            // While disabled, the getter returns the untinted original kept in ___image, not the
-            // tinted bitmap on screen.
-            get => ___enabled ? base.Image : ___image == null ? base.Image : ___image;
+            // While disabled, the getter returns the untinted original kept in originalImage, not
+            // the tinted bitmap on screen.
+            get => enabled ? base.Image : originalImage == null ? base.Image : originalImage;
             set
             {
-                if (___enabled)
+                if (enabled)
                 {
                     base.Image = value;
                 }
@@ -33,7 +33,7 @@ namespace BZComponent
                     // copy keeps each pixel's alpha and takes the RGB of Theme.ForeColor. An
                     // alpha-128 pixel becomes a half-opaque pixel of that color, so the shape
                     // stays visible.
-                    ___image = value;
+                    originalImage = value;
                     if (value == null)
                     {
                         base.Image = null;
@@ -57,18 +57,18 @@ namespace BZComponent
 
         public new bool Enabled
         {
-            get => ___enabled;
+            get => enabled;
             set
             {
                 // Disabling a disabled button would keep the tinted copy as the original, so it
                 // does nothing.
-                if (!value && !___enabled) return;
-                ___enabled = value;
+                if (!value && !enabled) return;
+                enabled = value;
                 if (value)
                 {
-					if (___image != null)
+					if (originalImage != null)
 					{
-						base.Image = ___image;
+						base.Image = originalImage;
 					}
 					this.TabStop = true;
 					this.ForeColor = Theme.TextFont;
@@ -77,7 +77,7 @@ namespace BZComponent
                 {
 					if (base.Image != null)
 					{
-						___image = (Image)base.Image.Clone();
+						originalImage = (Image)base.Image.Clone();
 						Bitmap bitmap = new Bitmap(this.Image);
 						BitmapAccessor fastBitmap = new BitmapAccessor(bitmap);
 						for (int y = 0; y < fastBitmap.Height; y++)
@@ -124,7 +124,7 @@ namespace BZComponent
 					barrier.BackColor = Color.Transparent;
 					barrier.Parent = this;
 					barrier.Dock = DockStyle.Fill;
-					barrier.Visible = !___enabled;
+					barrier.Visible = !enabled;
                 }
             }
             base.WndProc(ref m);

@@ -16,7 +16,7 @@ namespace BZComponent
         private bool focus;
         private GraphicsPath pth;
         private bool readonlyflg;
-        private bool readonlyflg2;
+        private bool changingStyle;
         private System.ComponentModel.IContainer components;
 
         public bool ContentsCheck
@@ -33,40 +33,40 @@ namespace BZComponent
 
         /// <summary>
         /// While read-only, the style just requested is stored in settedDropDown and the base is
-        /// forced back to DropDownList. readonlyflg2 stops that forced change from re-entering this
+        /// forced back to DropDownList. changingStyle stops that forced change from re-entering this
         /// handler.
         /// </summary>
         protected override void OnDropDownStyleChanged(EventArgs e)
         {
-            if (!readonlyflg2)
+            if (!changingStyle)
             {
-                b.Dispose();
+                arrowBrush.Dispose();
                 if (readonlyflg)
                 {
 					if (base.DropDownStyle == ComboBoxStyle.DropDown)
 					{
-						b = new SolidBrush(Theme.NormalColor);
+						arrowBrush = new SolidBrush(Theme.NormalColor);
 					}
 					else
 					{
-						b = new SolidBrush(Theme.DarkColor);
+						arrowBrush = new SolidBrush(Theme.DarkColor);
 						Refresh();
 					}
 					settedDropDown = base.DropDownStyle;
 
-					this.readonlyflg2 = true;
+					this.changingStyle = true;
 					base.DropDownStyle = ComboBoxStyle.DropDownList;
-					this.readonlyflg2 = false;
+					this.changingStyle = false;
                 }
                 else
                 {
 					if (base.DropDownStyle == ComboBoxStyle.DropDown)
 					{
-						b = new SolidBrush(Theme.NormalColor);
+						arrowBrush = new SolidBrush(Theme.NormalColor);
 					}
 					else
 					{
-						b = new SolidBrush(Theme.DarkColor);
+						arrowBrush = new SolidBrush(Theme.DarkColor);
 					}
 					settedDropDown = base.DropDownStyle;
                 }
@@ -102,8 +102,8 @@ namespace BZComponent
         }
         private ButtonBorderStyle _borderStyle = ButtonBorderStyle.Solid;
 
-        private Brush b = new SolidBrush(Color.White);
-        private readonly Brush g = new SolidBrush(BZStyle.HighlightColor);
+        private Brush arrowBrush = new SolidBrush(Color.White);
+        private readonly Brush highlightBrush = new SolidBrush(BZStyle.HighlightColor);
         private ComboBoxStyle settedDropDown = ComboBoxStyle.DropDown;
 
         /// <summary>
@@ -145,14 +145,14 @@ namespace BZComponent
 
 				BackColor = Theme.DarkColor;
 
-				b.Dispose();
+				arrowBrush.Dispose();
 				if (DropDownStyle == ComboBoxStyle.DropDown)
 				{
-					b = new SolidBrush(Theme.NormalColor);
+					arrowBrush = new SolidBrush(Theme.NormalColor);
 				}
 				else
 				{
-					b = new SolidBrush(Theme.DarkColor);
+					arrowBrush = new SolidBrush(Theme.DarkColor);
 				}
 
 				// If the text is empty while items exist, ContentsReset replaces it with the first
@@ -173,7 +173,7 @@ namespace BZComponent
 					base.WndProc(ref msg);
 					gtx.ReleaseHdc();
 					//矢印表示領域
-					gtx.FillRectangle(b, Width - 17, 1, 16, Height - 2);
+					gtx.FillRectangle(arrowBrush, Width - 17, 1, 16, Height - 2);
 					// Integer halves of the height place the arrow. Height 21 gives y 9 for p1 and
 					// p2 and y 12 for p3, a triangle 8 px wide and 3 px tall inside the 16 px
 					// strip at Width - 17.
@@ -231,14 +231,13 @@ namespace BZComponent
 							Rectangle r = new Rectangle(0, 0, Width, Height);
 							ControlPaint.DrawBorder(gtx, r, Theme.NormalColor, _borderStyle);
 							gtx.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
-							var sizeNow = gtx.MeasureString("teststring", Font);
 							using (Brush brush = new SolidBrush(ForeColor)) gtx.DrawString(Text, Font, brush, new Point(1, (int)Ceiling((Height - Font.GetHeight() - 3) / 2)));
 						}
 					}
 					// A zero wParam is a normal paint, so BeginPaint and EndPaint validate the
 					// update region. Otherwise wParam is a device context supplied by the sender,
 					// and the image is drawn there.
-					if ((m.WParam) == IntPtr.Zero)
+					if (m.WParam == IntPtr.Zero)
 					{
 						HandleRef hWnd = new HandleRef(this, m.HWnd);
 						PAINTSTRUCT ps = new PAINTSTRUCT();
@@ -281,9 +280,9 @@ namespace BZComponent
 				ForeColor = Theme.TextFont;
 				if (readonlyflg)
 				{
-					this.readonlyflg2 = true;
+					this.changingStyle = true;
 					base.DropDownStyle = settedDropDown;
-					this.readonlyflg2 = false;
+					this.changingStyle = false;
 					readonlyflg = false;
 				}
 				base.OnEnabledChanged(e);
@@ -293,9 +292,9 @@ namespace BZComponent
 				ForeColor = Theme.ForeColor;
 				if (base.DropDownStyle == ComboBoxStyle.DropDown)
 				{
-					this.readonlyflg2 = true;
+					this.changingStyle = true;
 					base.DropDownStyle = ComboBoxStyle.DropDownList;
-					this.readonlyflg2 = false;
+					this.changingStyle = false;
 				}
 				readonlyflg = true;
 				base.OnEnabledChanged(e);
@@ -332,9 +331,8 @@ namespace BZComponent
             }
 			e.DrawBackground();
 
-			// Bit 1 of the state is DrawItemState.Selected. The highlight appears only while the
-			// list is dropped down.
-			if (DroppedDown && (((int)e.State) & 1) == 1)
+			// The highlight appears only while the list is dropped down.
+			if (DroppedDown && (e.State & DrawItemState.Selected) == DrawItemState.Selected)
 			{
 				e.Graphics.FillRectangle(new SolidBrush(Theme.LightColor), e.Bounds);
 			}
@@ -389,8 +387,8 @@ namespace BZComponent
 			}
 			if (disposing)
 			{
-				b.Dispose();
-				g.Dispose();
+				arrowBrush.Dispose();
+				highlightBrush.Dispose();
 				pth?.Dispose();
 			}
 			base.Dispose(disposing);

@@ -37,22 +37,21 @@ namespace BZComponent
             public const int SB_RIGHT = 7;
             public const int SB_ENDSCROLL = 8;
         }
-        Panel basePanel1 = new Panel();
+        Panel basePanel = new Panel();
         private PictureBox upButtonPanel = new PictureBox();
         private PictureBox downButtonPanel = new PictureBox();
-        private int test;
         private IContainer components;
 
         public VScrollBarEx()
         {
             // The panel fills the whole control and is drawn over the native bar. The two arrow
             // images dock to its top and bottom edges at 17 px high.
-            basePanel1.BackColor = Theme.NormalColor;
-            basePanel1.Parent = this;
-            basePanel1.Dock = DockStyle.Fill;
+            basePanel.BackColor = Theme.NormalColor;
+            basePanel.Parent = this;
+            basePanel.Dock = DockStyle.Fill;
 
-            upButtonPanel.Parent = basePanel1;
-            downButtonPanel.Parent = basePanel1;
+            upButtonPanel.Parent = basePanel;
+            downButtonPanel.Parent = basePanel;
             // Width is read here during construction, so both buttons and the arrow bitmap take
             // their size from the control's width at that point.
             upButtonPanel.Size = new Size(Width, 17);
