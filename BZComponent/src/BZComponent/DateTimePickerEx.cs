@@ -4,7 +4,6 @@ using System.Drawing.Drawing2D;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.ComponentModel;
-using BZComponent;
 using BZComponent.BZMethod;
 using System.Drawing.Text;
 
@@ -108,7 +107,6 @@ namespace BZComponent
 				PAINTSTRUCT ps = new PAINTSTRUCT();
 
 				IntPtr dc = BeginPaint(hRef, ref ps);
-				HandleRef hRefDc = new HandleRef(this, dc);
 				Rectangle clip = Rectangle.FromLTRB(ps.rcPaint_left, ps.rcPaint_top, ps.rcPaint_right, ps.rcPaint_bottom);
 				try {
 					if (clip.Width > 0 && clip.Height > 0)
@@ -243,7 +241,6 @@ namespace BZComponent
 				}
 				g.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
 
-				SizeF sz = g.MeasureString("teststring", this.Font);
 				if (this.Enabled)
 				{
 					using (Brush brush = new SolidBrush(Theme.TextFont)) g.DrawString(this.Text, this.Font, brush, new Point(0, (Int32)Math.Ceiling((this.Height - this.Font.GetHeight() - 3) / 2)));

@@ -37,8 +37,6 @@ namespace BZComponent
             // The glyph is a 10-pixel line one pixel below the vertical centre, e.g. for a 30x30
             // control it runs from x 10 to 19 at y 16.
             int size_x = 5;
-            // Only its Width and Height are read, to place the line; the glyph is drawn on temp.
-            Bitmap target = new Bitmap(this.Width, this.Height);
             Color c = Theme.TextFont;
             if (Theme.Design == Style.Dark)
             {
@@ -49,17 +47,16 @@ namespace BZComponent
                 if (this.BackColor == Theme.HighlightColor) c = Color.White;
             }
 
-            Bitmap temp = new Bitmap(this.Width, this.Height);
-            using (Graphics g = Graphics.FromImage(temp))
+            Bitmap target = new Bitmap(this.Width, this.Height);
+            using (Graphics g = Graphics.FromImage(target))
             using (Pen pen = new Pen(c))
             {
 
                 g.DrawLine(pen, target.Width / 2 - size_x, target.Height / 2 + 1, target.Width / 2 + size_x - 1, target.Height / 2 + 1);
 
             }
-            target.Dispose();
             Image previous = this.BackgroundImage;
-            this.BackgroundImage = temp;
+            this.BackgroundImage = target;
             previous?.Dispose();
         }
 

@@ -75,8 +75,7 @@ namespace BZComponent.BZMethod
                     {
                         for (int x = 0; x < originalData.Width; x++)
                         {
-                            byte palleteIndex = NearestIndex(entries, originalScan0 + x * originalBytesPerPixel + y * originalStride);
-                            destinationScan0[x + y * destinationStride] = palleteIndex;
+                            destinationScan0[x + y * destinationStride] = NearestIndex(entries, originalScan0 + x * originalBytesPerPixel + y * originalStride);
                         }
                     }
                 }
