@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class ProgramJobTests
+    public class ProgramTests
     {
         private static string MacroFile(string body)
         {
