@@ -22,10 +22,6 @@ namespace NxInterface
     /// </summary>
     internal class MainForm : FormEx
     {
-        /// <summary>
-        /// Both sticks centred, no button or direction.
-        /// </summary>
-        private const ulong NeutralState = 0x8080808000000000;
         private static readonly Keys[] SpecialKeys = { Keys.ShiftKey, Keys.LShiftKey, Keys.RShiftKey, Keys.ControlKey, Keys.LControlKey, Keys.RControlKey, Keys.Menu, Keys.LMenu, Keys.RMenu, Keys.LWin, Keys.RWin };
 
         internal readonly CloseButton closeButton = new CloseButton();
@@ -125,7 +121,7 @@ namespace NxInterface
             }
             // keyFlagBuf starts as all ones, so the neutral state goes out first and the first
             // press sends only its own bits.
-            NxControllerInterface.KeyDataSend(NeutralState);
+            NxControllerInterface.KeyDataSend(NxControllerInterface.NeutralState);
             ShowStatus("接続しました: " + port);
             return true;
         }
@@ -134,7 +130,7 @@ namespace NxInterface
         {
             NxControllerInterface.StartGamepad();
             NxControllerInterface.StartedBluetooth = true;
-            NxControllerInterface.KeyDataSend(NeutralState);
+            NxControllerInterface.KeyDataSend(NxControllerInterface.NeutralState);
             NxControllerInterface.SendPadcolor(ColorTranslator.FromHtml(Setting("PadColor")), ColorTranslator.FromHtml(Setting("ButtonColor")),
                 ColorTranslator.FromHtml(Setting("LeftGripColor")), ColorTranslator.FromHtml(Setting("RightGripColor")));
             ShowStatus("Bluetooth を開始しました");

@@ -41,6 +41,11 @@ namespace NxInterface
         internal static UInt32 RX = 128;
         internal static UInt32 RY = 128;
 
+        /// <summary>
+        /// Both sticks centred, no button or direction.
+        /// </summary>
+        internal const UInt64 NeutralState = 0x8080808000000000;
+
         private static UInt64 keyFlagBuf = 0xFFFFFFFFFFFFFFFF;
 
         private static UInt64 keyFlagBuffer = 0;
@@ -168,7 +173,7 @@ namespace NxInterface
         /// </summary>
         internal static void KeyDataUpdate()
         {
-            UInt64 keyFlag = keyFlagBuf == 0xFFFFFFFFFFFFFFFF ? 0x8080808000000000 : keyFlagBuf;
+            UInt64 keyFlag = keyFlagBuf == 0xFFFFFFFFFFFFFFFF ? NeutralState : keyFlagBuf;
             if (StartedBluetooth)
             {
                _btKeyDataUpdate(keyFlag);
@@ -323,7 +328,7 @@ namespace NxInterface
                     // Only bytes 1 to 9 are rewritten on each pass. Byte 0 and byte 10 keep these
                     // initial values.
                     byte[] buf = new byte[] { 0xAB, 0x00, 0x00, 0x0F, 0x80, 0x80, 0x0F, 0x80, 0x80, 0x08, 0x00 };
-                    UInt64 fbuf = 0x8080808000000000;
+                    UInt64 fbuf = NeutralState;
                     UInt32 button = 0;
                     UInt32 hat = 8;
                     UInt32 lx = 128;
